@@ -10,9 +10,9 @@ using UnityEngine;
 /// </summary>
 public class GooglePlay
 {
-static string loginPage = "https://accounts.google.com/ServiceLogin";//login url
+public static string loginPage = "https://accounts.google.com/ServiceLogin";//login url
 
-static string baseURl = "https://play.google.com/apps/publish/v2/?dev_acc=YOUR_DEV_ACCOUNT_ID&pli=1";
+public static string baseURl = "https://play.google.com/apps/publish/v2/?dev_acc=YOUR_DEV_ACCOUNT_ID&pli=1";
 
 static string apkPage ="#ApkPlace";
 static string marketPage = "#MarketListingPlace";
@@ -76,7 +76,7 @@ string currentApp = "Autogenerate";
 		 jsExecutor.ExecuteScript(script);
 		 //Wait for file inputs to be visible
 		WaitForXpathVisibleAndEnabled("(//input[@type='file'])[1]", driver,3);
-		 driver.FindElement(By.XPath("(//input[@type='file'])[1]")).SendKeys(Application.dataPath.Replace("/","\\")+"\\AppStore\\slots.apk");
+		 driver.FindElement(By.XPath("(//input[@type='file'])[1]")).SendKeys(Application.dataPath+"/AppStore/slots.apk");
 		 //Wait for review button to get enabled
 		 WaitForXpathVisibleAndEnabled("(//button[div[contains(text(),'Publish now')]])[2]", driver,600);
 		 jsExecutor.ExecuteScript(JSToClickByXPath("(//button/div[contains(text(),'Publish now')])[2]"));
@@ -126,7 +126,7 @@ string currentApp = "Autogenerate";
 		delay.Until(d=>false);}
 		catch{Debug.Log("time's up");}
 		 Debug.Log("here");
-		 driver.FindElement( By.XPath("(//input[@type='file'])[1]")).SendKeys(Application.dataPath.Replace("/","\\")+"\\AppStore\\slots.apk");
+		 driver.FindElement( By.XPath("(//input[@type='file'])[1]")).SendKeys(Application.dataPath+"/AppStore/slots.apk");
 
 		 //Wait for the upload to finish
 		 wait2 = new WebDriverWait(driver, System.TimeSpan.FromSeconds(600));
@@ -166,9 +166,9 @@ string currentApp = "Autogenerate";
 		delay.Until(d=>false);}
 		catch{Debug.Log("time's up");}
 		 Debug.Log("here");
-		 driver.FindElement( By.XPath("(//input[@type='file'])[3]")).SendKeys(Application.dataPath.Replace("/","\\")+"\\AppStore\\icon.png");
-		 driver.FindElement( By.XPath("(//input[@type='file'])[1]")).SendKeys(Application.dataPath.Replace("/","\\")+"\\AppStore\\shot1.png");
-		 driver.FindElement( By.XPath("(//input[@type='file'])[2]")).SendKeys(Application.dataPath.Replace("/","\\")+"\\AppStore\\shot2.png");
+		 driver.FindElement( By.XPath("(//input[@type='file'])[3]")).SendKeys(Application.dataPath+"/AppStore/icon.png");
+		 driver.FindElement( By.XPath("(//input[@type='file'])[1]")).SendKeys(Application.dataPath+"/AppStore/shot1.png");
+		 driver.FindElement( By.XPath("(//input[@type='file'])[2]")).SendKeys(Application.dataPath+"/AppStore/shot2.png");
 		script = JSToEnableByXPath("//h3");//re-enable the page's functionality, tricked it into uploading
 		jsExecutor.ExecuteScript(script);
 		//wait for the uploads to process
