@@ -38,7 +38,7 @@ public class GooglePlayTests
 		return driver;
 	}
 
-	//what the console recorded of an app, in the order the browser sent it
+	//what the console recorded of an app, in the order it came
 	static string[] Recorded(string app){
 		return console.Records.Where(r => r.Contains(" com.ValleRel."+app+": ")).ToArray();
 	}
@@ -112,6 +112,7 @@ public class GooglePlayTests
 		IWebDriver driver = HelperPage();
 		IJavaScriptExecutor jsExecutor = driver as IJavaScriptExecutor;
 		GooglePlay.WaitForXpathExists("//p", driver, 5);
+		Assert.NotNull(driver.FindElement(By.XPath("//p")));
 		GooglePlay.WaitForXpathVisibleAndEnabled("//input[@id='late']", driver, 5);
 		Assert.True(GooglePlay.IsVisibleAndEnabledByXPath("//input[@id='late']", driver));
 		jsExecutor.ExecuteScript(GooglePlay.JSToDisableByXPath("//div"));
