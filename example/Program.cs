@@ -28,7 +28,9 @@ public static class Program
 				if(args[1] == "create"){
 					GooglePlay.CreateApplication(driver, args[2]);
 				}
-				GooglePlay.UploadAPK(driver, args[2], args[1] == "create");
+				else{
+					GooglePlay.UploadAPK(driver, args[2]);
+				}
 				driver.Quit();
 				break;
 			default:

@@ -16,7 +16,7 @@ public class PlayConsole
 	public readonly ConcurrentQueue<string> Records = new ConcurrentQueue<string>();
 	public readonly string LoginPage, ConsolePage;
 	readonly HttpListener listener = new HttpListener();
-	readonly Dictionary<string, string> apks = new Dictionary<string, string>();//package -> current APK
+	readonly Dictionary<string, string> apks = new Dictionary<string, string>();//created package -> current APK, null until the first
 
 	//the console is one page; it draws the place named by the fragment and redraws it on hashchange
 	const string Shell = @"<!DOCTYPE html><title>Play Developer Console</title><div id=c></div><script>
@@ -30,8 +30,9 @@ function save(){post('save',new URLSearchParams(new FormData(f))).then(()=>m.inn
 function publish(){post('publish').then(()=>m.innerHTML='<span>Your application has been published.</span>',()=>m.textContent='This app can\'t be published: upload an APK first.')}
 </script>";
 	const string AppHeader = "<div><button onclick=pub.hidden=0><div>Ready to publish</div></button> <span id=pub hidden onclick=publish()>Publish this app</span><p id=m></p></div>";
+	//the dialog goes when its title is sent, and the new app's page follows once the console has made the app
 	const string Create = "<button onclick=d.hidden=0><div>Add new application</div></button><div id=d hidden><div>Title <input id=t value=Untitled></div>"
-		+"<button onclick=\"post('create',t.value).then(p=>location.hash='ApkPlace:p='+p)\"><div>Upload APK</div></button></div>";
+		+"<button onclick=\"post('create',t.value).then(p=>location.hash='ApkPlace:p='+p);d.remove()\"><div>Upload APK</div></button></div>";
 	//the button reveals the upload box; once the APK is stored the page shows it and enables the publish buttons
 	const string ApkUpload = "<button onclick=u.hidden=0><div>Upload {0} APK</div></button><div id=u hidden>Browse files <input type=file name=apk hidden "
 		+"onchange=\"upload(this).then(f=>{{c.insertAdjacentHTML('beforeend','<h4>Current APK: '+f.name+'</h4>');for(b of document.querySelectorAll('button'))b.disabled=false}})\"></div>";
@@ -107,13 +108,17 @@ function publish(){post('publish').then(()=>m.innerHTML='<span>Your application 
 				if(app == null){
 					answer = Create;
 				}
+				else if(!apks.ContainsKey(app)){
+					answer = "<p>There is no application "+app+" on this account.</p>";
+				}
 				else{
-					answer = AppHeader+(place == "PricingPlace" ? Pricing : place == "MarketListingPlace" ? Listing : apks.ContainsKey(app)
+					answer = AppHeader+(place == "PricingPlace" ? Pricing : place == "MarketListingPlace" ? Listing : apks[app] != null
 						? "<h4>Current APK: "+apks[app]+"</h4>"+string.Format(ApkUpload, "new")+Publish : string.Format(ApkUpload, "your first"));
 				}
 				break;
 			case "/create":
 				answer = "com.ValleRel."+new string(body.Where(char.IsLetterOrDigit).ToArray()).ToLower();
+				apks[answer] = null;
 				Record("create "+answer+": title="+body);
 				break;
 			case "/upload":
@@ -131,7 +136,7 @@ function publish(){post('publish').then(()=>m.innerHTML='<span>Your application 
 				Record("live "+app+": "+apks[app]+" on "+query["t"]);
 				break;
 			case "/publish":
-				status = apks.ContainsKey(app) ? 200 : 409;
+				status = apks[app] != null ? 200 : 409;
 				Record("publish "+app+": "+(status == 200 ? "published" : "refused, no APK"));
 				break;
 			default:

@@ -53,16 +53,18 @@ public class GooglePlayTests
 			+", type=Games, category=Cards & Casino, rating=Medium maturity, content rating accepted=on"};
 	}
 
-	static void UploadAPK(string app){
+	//an app is on the console once created from its title; its name is the title's letters in lower case
+	static void CreateAndUploadAPK(string title){
 		IWebDriver driver = SignedIn();
-		GooglePlay.UploadAPK(driver, app);
+		GooglePlay.CreateApplication(driver, title);
+		GooglePlay.UploadAPK(driver, title.ToLower());
 		driver.Quit();
 	}
 
 	[Fact]
 	public void UploadAPKUploadsTheFirstAPK(){
-		UploadAPK("upload");
-		Assert.Equal(new[]{Uploaded("upload", "apk", "slots.apk")}, Recorded("upload"));
+		CreateAndUploadAPK("Upload");
+		Assert.Equal(new[]{"create com.ValleRel.upload: title=Upload", Uploaded("upload", "apk", "slots.apk")}, Recorded("upload"));
 	}
 
 	[Fact]
@@ -75,27 +77,24 @@ public class GooglePlayTests
 	}
 
 	[Fact]
-	public void PublishPricesListsAndPublishes(){
-		UploadAPK("publish");
-		GooglePlay.Publish("publish", "Slots", "Spin the reels.", "casino");
-		Assert.Equal(new[]{Uploaded("publish", "apk", "slots.apk"), "pricing com.ValleRel.publish: 140 countries (not Korea), price=Free, tablets and mobile=on"}
-			.Concat(Listing("publish", "Slots", "Spin the reels.")).Append("publish com.ValleRel.publish: published").OrderBy(r => r), Recorded("publish").OrderBy(r => r));
+	public void PublishCreatesUploadsPricesListsAndPublishesANewApp(){
+		GooglePlay.Publish("publish", "Publish", "Spin the reels.", "casino");
+		Assert.Equal(new[]{"create com.ValleRel.publish: title=Publish", Uploaded("publish", "apk", "slots.apk"), "pricing com.ValleRel.publish: 140 countries (not Korea), price=Free, tablets and mobile=on"}
+			.Concat(Listing("publish", "Publish", "Spin the reels.")).Append("publish com.ValleRel.publish: published").OrderBy(r => r), Recorded("publish").OrderBy(r => r));
 	}
 
 	[Fact]
 	public void UpdatePublishesANewAPKAndTheListing(){
-		UploadAPK("update");
+		CreateAndUploadAPK("Update");
 		GooglePlay.Update("update", "Slots 2", "New reels.", "casino");
-		Assert.Equal(new[]{Uploaded("update", "apk", "slots.apk"), Uploaded("update", "apk", "slots.apk"), "live com.ValleRel.update: slots.apk on Production"}
+		Assert.Equal(new[]{"create com.ValleRel.update: title=Update", Uploaded("update", "apk", "slots.apk"), Uploaded("update", "apk", "slots.apk"), "live com.ValleRel.update: slots.apk on Production"}
 			.Concat(Listing("update", "Slots 2", "New reels.")).OrderBy(r => r), Recorded("update").OrderBy(r => r));
 	}
 
 	[Fact]
-	public void AnAppWithoutAPKIsNeitherUpdatedNorPublished(){
-		Assert.Throws<WebDriverTimeoutException>(() => GooglePlay.Update("noapk", "Slots", "Spin the reels.", "casino"));
-		Assert.Empty(Recorded("noapk"));
-		GooglePlay.Publish("noapk", "Slots", "Spin the reels.", "casino");
-		Assert.Equal("publish com.ValleRel.noapk: refused, no APK", Recorded("noapk").Last());
+	public void AnAppNotOnTheConsoleIsNotUpdated(){
+		Assert.Throws<WebDriverTimeoutException>(() => GooglePlay.Update("noapp", "Slots", "Spin the reels.", "casino"));
+		Assert.Empty(Recorded("noapp"));
 	}
 
 	//a page whose paragraph appears and whose input is shown and enabled half a second after it loads

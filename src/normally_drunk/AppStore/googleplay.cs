@@ -32,6 +32,8 @@ string currentApp = "Autogenerate";
 	    defaultOptions.AddArgument("--start-maximized");
 	    IWebDriver driver = new ChromeDriver(defaultOptions);
 		Login(driver);
+		CreateApplication(driver, humanReadableName);
+		UploadAPK(driver, appName, true);
 		PricingAndDistribution(driver, appName);
 		PopulateStoreListing(driver, appName, humanReadableName, description);
 		GoLive(driver, appName);
