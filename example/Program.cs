@@ -10,7 +10,7 @@ public static class Program
 	public static void Main(string[] args){
 		string console = args.Length > 0 ? args[0] : "";
 		GooglePlay.loginPage = console+"ServiceLogin";
-		GooglePlay.baseURl = console+"apps/publish/v2/?pli=1";
+		GooglePlay.baseUrl = console+"apps/publish/v2/?pli=1";
 		Application.dataPath = Path.GetFullPath("src/normally_drunk");
 		switch((args.Length > 1 ? args[1] : "")+" "+(args.Length-2)){
 			case "publish 4":

@@ -22,7 +22,7 @@ public class GooglePlayTests
 		free.Stop();
 		console = new PlayConsole(port);
 		GooglePlay.loginPage = console.LoginPage;
-		GooglePlay.baseURl = console.ConsolePage;
+		GooglePlay.baseUrl = console.ConsolePage;
 		Application.dataPath = Path.GetFullPath(AppContext.BaseDirectory+"../../../../src/normally_drunk");
 	}
 

@@ -12,7 +12,7 @@ public class GooglePlay
 {
 public static string loginPage = "https://accounts.google.com/ServiceLogin";//login url
 
-public static string baseURl = "https://play.google.com/apps/publish/v2/?dev_acc=YOUR_DEV_ACCOUNT_ID&pli=1";
+public static string baseUrl = "https://play.google.com/apps/publish/v2/?dev_acc=YOUR_DEV_ACCOUNT_ID&pli=1";
 
 static string apkPage ="#ApkPlace";
 static string marketPage = "#MarketListingPlace";
@@ -61,7 +61,7 @@ string currentApp = "Autogenerate";
 	
 	 public static void NavigateToExistingApp(IWebDriver driver, string humanReadableName,string appName, string theme){
 		Debug.Log("human r: "+humanReadableName+" appname: "+appName);
-		 driver.Navigate().GoToUrl(baseURl+apkPage+appPrefix+appName);//got to the apk upload page of the game
+		 driver.Navigate().GoToUrl(baseUrl+apkPage+appPrefix+appName);//got to the apk upload page of the game
 		 WaitForXpathExists("(//button/div[contains(text(),'Upload new APK')])", driver,3);
 		 driver.FindElement(By.XPath("(//button/div[contains(text(),'Upload new APK')])")).Click();//click to unhide the  link element to upload the apk file
 
@@ -85,7 +85,7 @@ string currentApp = "Autogenerate";
 	}
 
 	public static void CreateApplication(IWebDriver driver, string humanReadableName){
-		driver.Navigate().GoToUrl(baseURl);
+		driver.Navigate().GoToUrl(baseUrl);
 		WebDriverWait wait = new WebDriverWait(driver, System.TimeSpan.FromSeconds(10));
 		wait.Until(d=>d.FindElement( By.XPath("(//button/div[contains(text(),'Add new')])")));
 		driver.FindElement(By.XPath("(//button/div[contains(text(),'Add new')])")).Click();
@@ -104,7 +104,7 @@ string currentApp = "Autogenerate";
 	//Go to the upload page and publish a new build
 	public static void UploadAPK(IWebDriver driver, string app, bool alreadyOnPage = false){
 		if(!alreadyOnPage){
-		driver.Navigate().GoToUrl(baseURl+apkPage+appPrefix+app);
+		driver.Navigate().GoToUrl(baseUrl+apkPage+appPrefix+app);
 		WebDriverWait wait = new WebDriverWait(driver, System.TimeSpan.FromSeconds(10));
 		wait.Until(d=>d.FindElement( By.XPath("(//button/div[contains(text(),'Upload your first')])")));}
 		WebDriverWait wait1 = new WebDriverWait(driver, System.TimeSpan.FromSeconds(10));
@@ -138,7 +138,7 @@ string currentApp = "Autogenerate";
 
 	//populate the store listing page
 	public static void PopulateStoreListing(IWebDriver driver, string app, string humanReadableName, string description){
-		driver.Navigate().GoToUrl(baseURl+marketPage+appPrefix+app);
+		driver.Navigate().GoToUrl(baseUrl+marketPage+appPrefix+app);
 		WebDriverWait wait = new WebDriverWait(driver, System.TimeSpan.FromSeconds(10));
 		wait.Until(d=>d.FindElement( By.XPath("(//label[contains(text(),'Not submitting')])")));
 		//fill in name desc, genre, category, content rating
@@ -196,7 +196,7 @@ string currentApp = "Autogenerate";
 		Debug.Log("Store listing done");
 	}
 	public static void PricingAndDistribution(IWebDriver driver, string app){
-		driver.Navigate().GoToUrl(baseURl+pricingPage+appPrefix+app);
+		driver.Navigate().GoToUrl(baseUrl+pricingPage+appPrefix+app);
 		WebDriverWait wait = new WebDriverWait(driver, System.TimeSpan.FromSeconds(10));
 		wait.Until(d=>d.FindElement( By.XPath("(//label[contains(text(),'Select all countries')])")));
 		driver.FindElement( By.XPath("//label[contains(text(),'Select all countries')]")).Click();
